@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+
+namespace zalsatix.indicore
+{
+    public partial class ValueMap
+    {
+        private Dictionary<string, HostArg> mMap;
+        private List<ValueMap> mChildren;
+
+        /// <summary>
+        /// Missing names give a fresh nil HostArg, never null, and it is not stored in the map.
+        /// </summary>
+        public HostArg get(string name)
+        {
+            HostArg val = null;
+            if (!mMap.TryGetValue(name, out val))
+            {
+                val = new HostArg();
+                val.setNil();
+            }
+
+            return val;
+        }
+
+        public IEnumerable<string> getKeys()
+        {
+            return mMap.Keys;
+        }
+
+        public int ChildrenCount { get { return mChildren == null ? 0 : mChildren.Count; } }
+
+        /// <summary>
+        /// Throws even for index 0 when no children exist.
+        /// </summary>
+        public ValueMap getChild(int index)
+        {
+            int count = mChildren == null ? 0 : mChildren.Count;
+            if (index >= 0 && index < count)
+                return mChildren[index];
+
+            throw new ArgumentOutOfRangeException("index");
+        }
+
+        /// <summary>
+        /// Internal, so instances come only from this library, starting with no children.
+        /// </summary>
+        internal ValueMap()
+        {
+            mMap = new Dictionary<string, HostArg>();
+            mChildren = null;
+        }
+    }
+}
