@@ -81,5 +81,19 @@ namespace zalsatix.indicore
         /// A static field keeps an assigned delegate reachable while the type is loaded.
         /// </summary>
         private static remove_object_mgd remove_object_impl = null;
+
+        /// <summary>
+        /// The function pointer that native code calls to drop one reference.
+        /// </summary>
+        internal unsafe static IntPtr getRemoveObject()
+        {
+            lock (mutex)
+            {
+                if (remove_object_impl == null)
+                    remove_object_impl = new remove_object_mgd(remove);
+            }
+
+            return System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(remove_object_impl);
+        }
     }
 }

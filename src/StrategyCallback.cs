@@ -132,6 +132,19 @@ namespace zalsatix.indicore
         /// Overrides return the result string, or return null with a message in error.
         /// </summary>
         public abstract string executeOrder(IntPtr instance, int cookie, ValueMap map, out string error);
+
+        private unsafe void release()
+        {
+            if (mLastString != IntPtr.Zero)
+            {
+                System.Runtime.InteropServices.Marshal.FreeCoTaskMem(mLastString);
+                mLastString = IntPtr.Zero;
+            }
+
+            LowLevel.free(mCallback);
+            mCallback = null;
+        }
+
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             release();

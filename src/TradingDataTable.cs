@@ -117,6 +117,12 @@ namespace zalsatix.indicore
             return getVersion();
         }
 
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            LowLevel.free(mNative);
+            mNative = null;
+        }
+
         public void Dispose()
         {
             Dispose(true);

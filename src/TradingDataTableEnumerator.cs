@@ -68,6 +68,12 @@ namespace zalsatix.indicore
             return ret.getNative();
         }
 
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            LowLevel.free(mNative);
+            mNative = null;
+        }
+
         public void Dispose()
         {
             Dispose(true);

@@ -75,6 +75,12 @@ namespace zalsatix.indicore
             return refresh();
         }
 
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            LowLevel.free(mNative);
+            mNative = null;
+        }
+
         public void Dispose()
         {
             Dispose(true);

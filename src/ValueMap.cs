@@ -50,5 +50,27 @@ namespace zalsatix.indicore
             mMap = new Dictionary<string, HostArg>();
             mChildren = null;
         }
+
+        /// <summary>
+        /// Copies each name and value of the native map, and each child map into a new ValueMap.
+        /// </summary>
+        internal unsafe void fill(LowLevel.IIndicoreValueMap* map)
+        {
+            for (int i = 0; i < map->size; i++)
+            {
+                HostArg value = new HostArg();
+                value.fromNative(map->values + i);
+                mMap[System.Runtime.InteropServices.Marshal.PtrToStringAnsi((IntPtr)map->names[i])] = value;
+            }
+
+            for (int i = 0; i < map->childrenCount; i++)
+            {
+                ValueMap child = new ValueMap();
+                child.fill(map->children[i]);
+                if (mChildren == null)
+                    mChildren = new List<ValueMap>();
+                mChildren.Add(child);
+            }
+        }
     }
 }

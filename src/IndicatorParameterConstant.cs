@@ -1,0 +1,6 @@
+namespace zalsatix.indicore
+{
+    public class IndicatorParameterConstant
+    {
+    }
+}
