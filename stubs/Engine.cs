@@ -2,6 +2,7 @@
 // It plays the engine's part: it takes the user's objects, gets their native pointers and calls
 // through the function fields of the native structs, as native code would.
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using zalsatix.indicore;
 
@@ -95,5 +96,92 @@ namespace EngineStandIn
             TradingDataTableRowNative* head = (TradingDataTableRowNative*)native;
             ((delegate* unmanaged<void*, void>)head->remove_object)((void*)head->threat);
         }
+
+        public static void AlertMessage(StrategyCallback callback, string instrument, double price, string signal, double time)
+        {
+            IntPtr text = Marshal.StringToCoTaskMemAnsi(instrument), name = Marshal.StringToCoTaskMemAnsi(signal);
+            ((delegate* unmanaged<LowLevel.IInstance*, sbyte*, double, sbyte*, double, void>)Impl(callback)->alertMessageImpl)(null, (sbyte*)text, price, (sbyte*)name, time);
+            Marshal.FreeCoTaskMem(text);
+            Marshal.FreeCoTaskMem(name);
+        }
+
+        public static void AlertSound(StrategyCallback callback, string file, bool recurrent)
+        {
+            IntPtr text = Marshal.StringToCoTaskMemAnsi(file);
+            ((delegate* unmanaged<LowLevel.IInstance*, sbyte*, byte, void>)Impl(callback)->alertSoundImpl)(null, (sbyte*)text, recurrent ? (byte)1 : (byte)0);
+            Marshal.FreeCoTaskMem(text);
+        }
+
+        public static void AlertEmail(StrategyCallback callback, string to, string subject, string text)
+        {
+            IntPtr[] texts = { Marshal.StringToCoTaskMemAnsi(to), Marshal.StringToCoTaskMemAnsi(subject), Marshal.StringToCoTaskMemAnsi(text) };
+            ((delegate* unmanaged<LowLevel.IInstance*, sbyte*, sbyte*, sbyte*, void>)Impl(callback)->alertEmailImpl)(null, (sbyte*)texts[0], (sbyte*)texts[1], (sbyte*)texts[2]);
+            foreach (IntPtr allocated in texts)
+                Marshal.FreeCoTaskMem(allocated);
+        }
+
+        /// <summary>
+        /// The order's result, or null and the error. Both strings belong to the callback until its
+        /// next call, so they are read and not freed.
+        /// </summary>
+        public static string ExecuteOrder(StrategyCallback callback, int cookie, Parameters parameters, out string error)
+        {
+            LowLevel.IIndicoreValueMap* map = Build(parameters);
+            sbyte* message = null;
+            sbyte* result = ((delegate* unmanaged<LowLevel.IInstance*, int, LowLevel.IIndicoreValueMap*, sbyte**, sbyte*>)Impl(callback)->executeOrderImpl)(null, cookie, map, &message);
+            Free(map);
+            error = Marshal.PtrToStringAnsi((IntPtr)message);
+            return Marshal.PtrToStringAnsi((IntPtr)result);
+        }
+
+        private static NativeStrategyCallbackImpl* Impl(StrategyCallback callback)
+        {
+            return (NativeStrategyCallbackImpl*)callback.getCallback();
+        }
+
+        private static LowLevel.IIndicoreValueMap* Build(Parameters parameters)
+        {
+            LowLevel.IIndicoreValueMap* map = (LowLevel.IIndicoreValueMap*)NativeMemory.Alloc((nuint)sizeof(LowLevel.IIndicoreValueMap));
+            map->size = parameters.Values.Count;
+            map->names = (sbyte**)NativeMemory.Alloc((nuint)map->size, (nuint)sizeof(sbyte*));
+            map->values = (LowLevel.tHostArg*)NativeMemory.Alloc((nuint)map->size, (nuint)sizeof(LowLevel.tHostArg));
+            int i = 0;
+            foreach (KeyValuePair<string, HostArg> entry in parameters.Values)
+            {
+                map->names[i] = (sbyte*)Marshal.StringToCoTaskMemAnsi(entry.Key);
+                entry.Value.toNative(map->values + i++);
+            }
+
+            map->childrenCount = parameters.Children.Count;
+            map->children = (LowLevel.IIndicoreValueMap**)NativeMemory.Alloc((nuint)map->childrenCount, (nuint)sizeof(void*));
+            for (i = 0; i < map->childrenCount; i++)
+                map->children[i] = Build(parameters.Children[i]);
+            return map;
+        }
+
+        private static void Free(LowLevel.IIndicoreValueMap* map)
+        {
+            for (int i = 0; i < map->size; i++)
+            {
+                Marshal.FreeCoTaskMem((IntPtr)map->names[i]);
+                Marshal.FreeCoTaskMem((IntPtr)map->values[i].text);
+            }
+
+            for (int i = 0; i < map->childrenCount; i++)
+                Free(map->children[i]);
+            NativeMemory.Free(map->names);
+            NativeMemory.Free(map->values);
+            NativeMemory.Free(map->children);
+            NativeMemory.Free(map);
+        }
+    }
+
+    /// <summary>
+    /// An order's parameters as the engine hands them on: names with their values, and child maps.
+    /// </summary>
+    public class Parameters
+    {
+        public readonly Dictionary<string, HostArg> Values = new Dictionary<string, HostArg>();
+        public readonly List<Parameters> Children = new List<Parameters>();
     }
 }
