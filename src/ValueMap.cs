@@ -63,12 +63,12 @@ namespace zalsatix.indicore
                 mMap[System.Runtime.InteropServices.Marshal.PtrToStringAnsi((IntPtr)map->names[i])] = value;
             }
 
+            if (map->childrenCount > 0)
+                mChildren = new List<ValueMap>();
             for (int i = 0; i < map->childrenCount; i++)
             {
                 ValueMap child = new ValueMap();
                 child.fill(map->children[i]);
-                if (mChildren == null)
-                    mChildren = new List<ValueMap>();
                 mChildren.Add(child);
             }
         }
