@@ -9,7 +9,7 @@ namespace zalsatix.indicore
 
         private unsafe delegate void alertSound_mgd(LowLevel.IInstance* instance, sbyte* file, [MarshalAs(UnmanagedType.U1)] bool recurrent);
 
-        private unsafe delegate void alertEmail_mgd(LowLevel.IInstance* instace, sbyte* to, sbyte* subject, sbyte* text);
+        private unsafe delegate void alertEmail_mgd(LowLevel.IInstance* instance, sbyte* to, sbyte* subject, sbyte* text);
 
         private unsafe delegate sbyte* executeOrder_mgd(LowLevel.IInstance* instance, int cookie, LowLevel.IIndicoreValueMap* @params, ref sbyte* error);
 
@@ -78,9 +78,9 @@ namespace zalsatix.indicore
         }
         public abstract void alertSound(IntPtr instance, string file, [MarshalAs(UnmanagedType.U1)]  bool recurrent);
 
-        private unsafe void alertEmail_impl(LowLevel.IInstance* instace, sbyte* to, sbyte* subject, sbyte* text)
+        private unsafe void alertEmail_impl(LowLevel.IInstance* instance, sbyte* to, sbyte* subject, sbyte* text)
         {
-            IntPtr ret = (IntPtr)instace;
+            IntPtr ret = (IntPtr)instance;
             IntPtr arg1 = (IntPtr)to, arg2 = (IntPtr)subject, arg3 = (IntPtr)text;
             alertEmail(ret, Marshal.PtrToStringAnsi(arg1), Marshal.PtrToStringAnsi(arg2), Marshal.PtrToStringAnsi(arg3));
         }
