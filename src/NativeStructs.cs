@@ -4,13 +4,13 @@ using System.Runtime.InteropServices;
 namespace zalsatix.indicore
 {
     // The structs that native code reads. The three table structs begin alike, so native code drops
-    // a reference to any of them by calling remove_object(threat). Native code calls a function field
+    // a reference to any of them by calling remove_object(self). Native code calls a function field
     // with the arguments of the matching *_mgd delegate.
 
     [StructLayout(LayoutKind.Sequential)]
     internal unsafe struct TradingDataTableNative
     {
-        internal IntPtr threat;
+        internal IntPtr self;
         internal void* remove_object;
         internal void* getEnumerator;
         internal void* findRow;
@@ -21,7 +21,7 @@ namespace zalsatix.indicore
     [StructLayout(LayoutKind.Sequential)]
     internal unsafe struct TradingDataTableEnumeratorNative
     {
-        internal IntPtr threat;
+        internal IntPtr self;
         internal void* remove_object;
         internal void* next;
         internal void* reset;
@@ -30,7 +30,7 @@ namespace zalsatix.indicore
     [StructLayout(LayoutKind.Sequential)]
     internal unsafe struct TradingDataTableRowNative
     {
-        internal IntPtr threat;
+        internal IntPtr self;
         internal void* remove_object;
         internal void* cellValue;
         internal void* refresh;

@@ -41,7 +41,7 @@ namespace zalsatix.indicore
             m_table_getVersion = new table_getVersion_mgd(getVersion);
 
             // The struct's own address doubles as the registry key used by getNative.
-            mNative->threat = (IntPtr)mNative;
+            mNative->self = (IntPtr)mNative;
             IntPtr addr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(m_table_getEnumerator);
             mNative->getEnumerator = (void*)addr;
             addr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(m_table_findRow);
@@ -59,7 +59,7 @@ namespace zalsatix.indicore
         /// </summary>
         internal unsafe LowLevel.ITradingDataTable* getNative()
         {
-            IntPtr addr = (IntPtr)mNative->threat;
+            IntPtr addr = (IntPtr)mNative->self;
             ObjectManager.add(addr, this);
 
             return (LowLevel.ITradingDataTable*)(mNative);

@@ -30,7 +30,7 @@ namespace zalsatix.indicore
             m_tableenum_reset = new tableenum_reset_mgd(tableenum_reset_impl);
 
             // The struct's own address doubles as the registry key used by getNative.
-            mNative->threat = (IntPtr)mNative;
+            mNative->self = (IntPtr)mNative;
             IntPtr addr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(m_tableenum_next);
             mNative->next = (void*)addr;
             addr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(m_tableenum_reset);
@@ -40,7 +40,7 @@ namespace zalsatix.indicore
 
         internal unsafe LowLevel.ITradingDataTableEnumerator* getNative()
         {
-            IntPtr addr = (IntPtr)mNative->threat;
+            IntPtr addr = (IntPtr)mNative->self;
             ObjectManager.add(addr, this);
 
             return (LowLevel.ITradingDataTableEnumerator*)(mNative);

@@ -33,7 +33,7 @@ namespace zalsatix.indicore
 
             // The struct's own address is stored as its key, and getNative registers this object
             // under it.
-            mNative->threat = (IntPtr)mNative;
+            mNative->self = (IntPtr)mNative;
             IntPtr addr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(m_tablerow_cellValue);
             mNative->cellValue = (void*)addr;
             addr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(m_tablerow_refresh);
@@ -47,7 +47,7 @@ namespace zalsatix.indicore
         /// </summary>
         internal unsafe LowLevel.ITradingDataTableRow* getNative()
         {
-            IntPtr addr = (IntPtr)mNative->threat;
+            IntPtr addr = (IntPtr)mNative->self;
             ObjectManager.add(addr, this);
 
             return (LowLevel.ITradingDataTableRow*)(mNative);

@@ -89,12 +89,12 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Drops a table, enumerator or row: the three structs begin with threat and remove_object.
+        /// Drops a table, enumerator or row: the three structs begin with self and remove_object.
         /// </summary>
         public static void Release(IntPtr native)
         {
             TradingDataTableRowNative* head = (TradingDataTableRowNative*)native;
-            ((delegate* unmanaged<void*, void>)head->remove_object)((void*)head->threat);
+            ((delegate* unmanaged<void*, void>)head->remove_object)((void*)head->self);
         }
 
         public static void AlertMessage(StrategyCallback callback, string instrument, double price, string signal, double time)
