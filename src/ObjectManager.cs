@@ -47,8 +47,7 @@ namespace zalsatix.indicore
 
         internal unsafe static void remove(void* reference)
         {
-            IntPtr readdress = (IntPtr)reference;
-            remove(readdress);
+            remove((IntPtr)reference);
         }
 
         internal static void remove(IntPtr reference)

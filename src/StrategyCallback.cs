@@ -61,28 +61,21 @@ namespace zalsatix.indicore
 
         private unsafe void alertMessage_impl(LowLevel.IInstance* instance, sbyte* instrument, double price, sbyte* signalname, double time)
         {
-            IntPtr ret = (IntPtr)instance;
-            IntPtr arg1 = (IntPtr)instrument, arg2 = (IntPtr)signalname;
             // time is an OLE Automation date: 0 is 30 Dec 1899, and 1.5 is 31 Dec 1899 12:00.
-            DateTime tm = DateTime.FromOADate(time);
-            alertMessage(ret, Marshal.PtrToStringAnsi(arg1), price, Marshal.PtrToStringAnsi(arg2), tm);
+            alertMessage((IntPtr)instance, Marshal.PtrToStringAnsi((IntPtr)instrument), price, Marshal.PtrToStringAnsi((IntPtr)signalname), DateTime.FromOADate(time));
         }
 
         public abstract void alertMessage(IntPtr instance, string instrument, double price, string signalname, DateTime time);
 
         private unsafe void alertSound_impl(LowLevel.IInstance* instance, sbyte* file, [MarshalAs(UnmanagedType.U1)]  bool recurrent)
         {
-            IntPtr ret = (IntPtr)instance;
-            IntPtr arg = (IntPtr)file;
-            alertSound(ret, Marshal.PtrToStringAnsi(arg), recurrent);
+            alertSound((IntPtr)instance, Marshal.PtrToStringAnsi((IntPtr)file), recurrent);
         }
         public abstract void alertSound(IntPtr instance, string file, [MarshalAs(UnmanagedType.U1)]  bool recurrent);
 
         private unsafe void alertEmail_impl(LowLevel.IInstance* instance, sbyte* to, sbyte* subject, sbyte* text)
         {
-            IntPtr ret = (IntPtr)instance;
-            IntPtr arg1 = (IntPtr)to, arg2 = (IntPtr)subject, arg3 = (IntPtr)text;
-            alertEmail(ret, Marshal.PtrToStringAnsi(arg1), Marshal.PtrToStringAnsi(arg2), Marshal.PtrToStringAnsi(arg3));
+            alertEmail((IntPtr)instance, Marshal.PtrToStringAnsi((IntPtr)to), Marshal.PtrToStringAnsi((IntPtr)subject), Marshal.PtrToStringAnsi((IntPtr)text));
         }
 
         public abstract void alertEmail(IntPtr instance, string to, string subject, string text);
@@ -94,8 +87,7 @@ namespace zalsatix.indicore
             ValueMap pm = new ValueMap();
             pm.fill(@params);
 
-            IntPtr i = (IntPtr)instance;
-            ret = executeOrder(i, cookie, pm, out erv);
+            ret = executeOrder((IntPtr)instance, cookie, pm, out erv);
 
             // Frees the previous call's buffer before allocating a new one, so at most one string
             // is live per callback object.
@@ -112,14 +104,14 @@ namespace zalsatix.indicore
             if (ret != null)
             {
                 mLastString = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAnsi(ret);
-                retval = (sbyte*)((IntPtr)mLastString).ToPointer();
+                retval = (sbyte*)mLastString;
             }
             else
             {
                 if (erv != null)
                 {
                     mLastString = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAnsi(erv);
-                    error = (sbyte*)((IntPtr)mLastString).ToPointer();
+                    error = (sbyte*)mLastString;
                 }
                 else
                     error = null;

@@ -59,8 +59,7 @@ namespace zalsatix.indicore
         /// </summary>
         internal unsafe LowLevel.ITradingDataTable* getNative()
         {
-            IntPtr addr = (IntPtr)mNative->self;
-            ObjectManager.add(addr, this);
+            ObjectManager.add(mNative->self, this);
 
             return (LowLevel.ITradingDataTable*)(mNative);
         }
@@ -84,8 +83,7 @@ namespace zalsatix.indicore
             HostArg hkey = new HostArg();
             hkey.fromNative(key);
 
-            IntPtr arg = (IntPtr)column;
-            string name = Marshal.PtrToStringAnsi(arg);
+            string name = Marshal.PtrToStringAnsi((IntPtr)column);
             TradingDataTableRow ret = findRow(name, hkey);
             
             if (ret == null)
@@ -102,8 +100,7 @@ namespace zalsatix.indicore
             HostArg hkey = new HostArg();
             hkey.fromNative(key);
 
-            IntPtr arg = (IntPtr)column;
-            string name = Marshal.PtrToStringAnsi(arg);
+            string name = Marshal.PtrToStringAnsi((IntPtr)column);
             TradingDataTableEnumerator ret = findAll(name, hkey);
             
             if (ret == null)

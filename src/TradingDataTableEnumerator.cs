@@ -40,8 +40,7 @@ namespace zalsatix.indicore
 
         internal unsafe LowLevel.ITradingDataTableEnumerator* getNative()
         {
-            IntPtr addr = (IntPtr)mNative->self;
-            ObjectManager.add(addr, this);
+            ObjectManager.add(mNative->self, this);
 
             return (LowLevel.ITradingDataTableEnumerator*)(mNative);
         }

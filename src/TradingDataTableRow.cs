@@ -47,8 +47,7 @@ namespace zalsatix.indicore
         /// </summary>
         internal unsafe LowLevel.ITradingDataTableRow* getNative()
         {
-            IntPtr addr = (IntPtr)mNative->self;
-            ObjectManager.add(addr, this);
+            ObjectManager.add(mNative->self, this);
 
             return (LowLevel.ITradingDataTableRow*)(mNative);
         }
@@ -56,8 +55,7 @@ namespace zalsatix.indicore
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe bool tablerow_cellValue_impl(sbyte* column, LowLevel.tHostArg* value)
         {
-            IntPtr arg = (IntPtr)column;
-            string name = Marshal.PtrToStringAnsi(arg);
+            string name = Marshal.PtrToStringAnsi((IntPtr)column);
             HostArg ret = cellValue(name);
 
             // A null cell is reported as false, and value is left unwritten.
